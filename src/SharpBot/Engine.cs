@@ -141,6 +141,7 @@ namespace SharpBot
 				Listener Main = new Listener(new StreamReader(NetStream), this);
 				SystemPlugins = LoadPlugins("\\system", ref Main);
 				Plugins = LoadPlugins("\\plugins", ref Main);
+				Join(new Voicer(), Main);
 			}
 			catch(Exception e)
 			{
