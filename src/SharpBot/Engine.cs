@@ -142,6 +142,8 @@ namespace SharpBot
 				SystemPlugins = LoadPlugins("\\system", ref Main);
 				Plugins = LoadPlugins("\\plugins", ref Main);
 				Join(new Voicer(), Main);
+				OnWriteRequest(new IRCCommand(CommandProvider.Nick + " " + Nick));
+				OnWriteRequest(new IRCCommand(CommandProvider.User + " " + Nick + " 0 * :" + RealName));
 			}
 			catch(Exception e)
 			{

@@ -55,5 +55,11 @@ namespace SharpBotFramework
 		public const string Join = "JOIN";
 		public const string Mode = "MODE";
 		public const string Message = "PRIVMSG";
+		public const string Nick = "NICK";
+		public const string User = "USER";
+		public const string Ping = "PING";
+		public const string Pong = "PONG";
+		public const string Welcome = "001";
+		public const string NickInUse = "433";
 	}
 }

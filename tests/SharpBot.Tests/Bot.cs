@@ -22,6 +22,7 @@ namespace SharpBot.Tests
 			string Home = LocalApp.LocalExecutionPath;
 			Directory.CreateDirectory(Path.Combine(Home, "system"));
 			Directory.CreateDirectory(Path.Combine(Home, "plugins"));
+			File.Copy(Path.Combine(Home, "SharpBotSession.dll"), Path.Combine(Home, "system", "SharpBotSession.dll"), true);
 			File.Copy(Path.Combine(Home, "SharpBot.Tests.dll"), Path.Combine(Home, "plugins", "SharpBot.Tests.dll"), true);
 
 			TcpListener Server = new TcpListener(IPAddress.Loopback, 0);
@@ -60,7 +61,7 @@ namespace SharpBot.Tests
 		}
 	}
 
-	// Loaded from plugins/: echoes messages back and fails on "fail"
+	// Loaded from plugins/: echoes messages to where they came from and fails on "fail"
 	public class EchoPlugin : ISharpBotPlugin, IMessageHandler, IMessageWriter
 	{
 		public string Name
@@ -82,7 +83,7 @@ namespace SharpBot.Tests
 
 			IRCCommand Reply = new IRCCommand();
 			Reply.Command = CommandProvider.Message;
-			Reply.Params = new string[] {Context.Nick, Message.Params[1]};
+			Reply.Params = new string[] {Message.Params[0], Message.Params[1]};
 			Write(Reply);
 		}
 	}

@@ -14,7 +14,7 @@ namespace SharpBot.Tests
 		{
 			Bot Bot = new Bot("#chan");
 			Bot.Send(":u!u@h PRIVMSG #chan :hello there");
-			Bot.Expect("PRIVMSG jive :hello there");
+			Bot.Expect("PRIVMSG #chan :hello there");
 			Bot.Send(":u!u@h PRIVMSG #chan :fail");
 			Bot.Expect("PRIVMSG #chan :Oops, a plugin couldn't hack it, no echo today");
 		}
@@ -24,8 +24,27 @@ namespace SharpBot.Tests
 		{
 			Bot Bot = new Bot("#chan");
 			Bot.Send(":opuser!opuser@host-a.example JOIN :#chan");
-			Assert.Equal("MODE #chan -o opuser", Bot.Reader.ReadLine());
+			Bot.Expect("MODE #chan -o opuser");
 			Assert.Equal("MODE #chan +v opuser", Bot.Reader.ReadLine());
+		}
+
+		[Fact]
+		public void SystemPluginSignsOnAndKeepsSession()
+		{
+			Bot Bot = new Bot("#one\n  #two \n");
+			Assert.Equal("NICK jive", Bot.Reader.ReadLine());
+			Assert.Equal("USER jive 0 * :Jive Bot", Bot.Reader.ReadLine());
+			Bot.Send(":srv 001 jive :Welcome");
+			Assert.Equal("JOIN #one", Bot.Reader.ReadLine());
+			Assert.Equal("JOIN #two", Bot.Reader.ReadLine());
+			Bot.Send("PING :abc");
+			Assert.Equal("PONG :abc", Bot.Reader.ReadLine());
+			Bot.Send(":srv 433 * jive :Nickname already in use");
+			Assert.Equal("NICK jive_", Bot.Reader.ReadLine());
+			// The alternate nick refused too: no NICK again, the next line is the PONG
+			Bot.Send(":srv 433 * jive_ :Nickname already in use");
+			Bot.Send("PING :def");
+			Assert.Equal("PONG :def", Bot.Reader.ReadLine());
 		}
 
 		[Fact]
