@@ -1,8 +1,6 @@
-using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
-using SharpBotFramework;
 using Xunit;
 
 namespace SharpBot.Tests
