@@ -92,9 +92,9 @@ namespace SharpBot
 		{
 			get
 			{
-				// Counts as connected once the writer exists. A dropped socket is not detected
-				// here.
-				return ServerWriter != null;
+				// Counts as connected once the writer exists, until the listener finds that the
+				// server has closed the connection.
+				return ServerWriter != null && Socket != null;
 			}
 		}
 
@@ -234,6 +234,7 @@ namespace SharpBot
 					{
 						Console.WriteLine(incomingRequest);
 					}
+					Client.Close();
 				}
 			}
 		}
@@ -316,6 +317,8 @@ namespace SharpBot
 					}
 
 				}
+				// The server has closed the connection
+				CurrentEngine.Socket = null;
 			}
 		}
 	}

@@ -31,11 +31,11 @@ namespace sharpdrop {
 			doc = new XmlDocument();
 			try {
 				doc.Load(this.file);
-			} catch (Exception e) {
+			} catch (FileNotFoundException e) {
 				Console.WriteLine("An exception occurred: " +
 										e.Message);
 				Console.WriteLine("Creating default sharpdrop.xml");
-				FileStream fs = File.Create(Environment.CurrentDirectory +
+				FileStream fs = System.IO.File.Create(Environment.CurrentDirectory +
 											"\\sharpdrop.xml");
 				StreamWriter sw = new StreamWriter(fs);
 				StringBuilder sb = new StringBuilder();
@@ -61,6 +61,7 @@ namespace sharpdrop {
 		}
 	
 		public Config() {
+			doc = new XmlDocument();
 		}
 
 		public string File {

@@ -16,6 +16,7 @@ namespace SharpBot.Tests
 	{
 		public readonly StreamReader Reader;
 		public readonly StreamWriter Writer;
+		public readonly Engine Engine = new Engine();
 
 		public Bot(string Channels)
 		{
@@ -32,7 +33,7 @@ namespace SharpBot.Tests
 				+ "<key name=\"Channels\">" + Channels + "</key>");
 			SettingsManager.Refresh();
 
-			new Engine().Start();
+			Engine.Start();
 			TcpClient Client = Server.AcceptTcpClient();
 			Server.Stop();
 			Client.ReceiveTimeout = 20000;

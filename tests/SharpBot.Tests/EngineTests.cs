@@ -43,6 +43,11 @@ namespace SharpBot.Tests
 			Bot.Send(":srv 433 * jive_ :Nickname already in use");
 			Bot.Send("PING :def");
 			Assert.Equal("PONG :def", Bot.Reader.ReadLine());
+			// The server closes the connection: the bot counts as disconnected
+			Bot.Writer.Close();
+			for(int i = 0; i < 50 && Bot.Engine.Connected; i++)
+				Thread.Sleep(100);
+			Assert.False(Bot.Engine.Connected);
 		}
 
 		[Fact]
