@@ -299,7 +299,7 @@ namespace SharpBot
 				{
 					// The context is rebuilt for every line, so it reflects the current settings.
 					// Each property reads through SettingsManager.
-					CurrentContext = new SharpBotContext(Engine.Nick, Engine.AlternateNick, Engine.RealName, Engine.Port, Engine.Server, Engine.Channels, ((CurrentEngine.Socket != null) ? true : false), false);
+					CurrentContext = new SharpBotContext(Engine.Nick, Engine.AlternateNick, Engine.RealName, Engine.Port, Engine.Server, Engine.Channels, CurrentEngine.Socket != null, false);
 					IRCCommand Deconstructed = new IRCCommand(Line);
 
 					try

@@ -84,7 +84,7 @@ namespace SharpBot
 
 			public System.Collections.IEnumerator GetEnumerator()
 			{
-				return (System.Collections.IEnumerator)this;
+				return this;
 			}
 
 			public void Dispose()
@@ -149,7 +149,6 @@ namespace SharpBot
 						TempSettings[i + 1] = InternalList[i];
 					}
 
-					InternalList = new Setting[TempSettings.Length];
 					InternalList = TempSettings;
 				}
 				else
