@@ -154,7 +154,7 @@ namespace SharpBot
 		private class Voicer : ISharpBotPlugin, IMessageHandler, IMessageWriter
 		{
 
-			#region ISharpDropPlugin Members
+			#region ISharpBotPlugin Members
 			public string Name
 			{
 				get
@@ -167,7 +167,7 @@ namespace SharpBot
 
 			public event SharpBotFramework.WriteRequest Write;
 
-			#region ISharpDrop Members
+			#region IMessageHandler Members
 			
 
 			public void OnMessageReceived_Handler(SharpBotFramework.IRCCommand Message, SharpBotFramework.SharpBotContext Context)
@@ -225,9 +225,9 @@ namespace SharpBot
 				{
 					TcpClient Client = ListeningPost.AcceptTcpClient();
 
-					NetworkStream stream1 = Client.GetStream();
-					StreamWriter sw = new StreamWriter(stream1);
-					StreamReader sr = new StreamReader(stream1);
+					NetworkStream ClientStream = Client.GetStream();
+					StreamWriter sw = new StreamWriter(ClientStream);
+					StreamReader sr = new StreamReader(ClientStream);
 
 					string incomingRequest = null;
 					while ((incomingRequest= sr.ReadLine()) != null)
